@@ -50,7 +50,7 @@ public class ConverterTests
 			if (format == "-mcwav")
 			{
 				Assert.Equal(1, parts[channel][22]);
-				Assert.Equal(samples.Where((sample, i) => i % channels == channel), MemoryMarshal.Cast<byte, short>(parts[channel].AsSpan(44)).ToArray());
+				Assert.Equal(samples.Where((sample, i) => i % channels == channel), Samples(parts[channel]));
 			}
 			else
 			{
@@ -70,6 +70,25 @@ public class ConverterTests
 
 		Assert.Contains("ERROR: The audio file", Run(format, input));
 		Assert.Equal(new[] { input }, Directory.GetFiles(Path.GetDirectoryName(input)!));
+	}
+
+	[Fact]
+	public void ConvertsXwm()
+	{
+		string input = Path.Combine(Directory.CreateTempSubdirectory().FullName, "voice.xwm");
+		File.Copy(Path.Combine(AppContext.BaseDirectory, "voice.xwm"), input);
+		Run("-mcwav", input);
+
+		string output = Path.ChangeExtension(input, "mcwav");
+		Assert.Equal(new[] { output }, Directory.GetFiles(Path.GetDirectoryName(input)!));
+		short[][] decoded = Parts(File.ReadAllBytes(output), 2).Select(Samples).ToArray();
+		Assert.True(decoded[0].Max(sample => Math.Abs((int)sample)) > 1000);
+		Assert.Equal(new short[decoded[0].Length], decoded[1]);
+	}
+
+	static short[] Samples(byte[] wav)
+	{
+		return MemoryMarshal.Cast<byte, short>(wav.AsSpan(44)).ToArray();
 	}
 
 	static byte[][] Parts(byte[] file, int channels)
