@@ -412,6 +412,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
 						{
 							Console.WriteLine(e.Message);
 							Console.WriteLine(e.StackTrace);
+							return;
 						}
 
 						try

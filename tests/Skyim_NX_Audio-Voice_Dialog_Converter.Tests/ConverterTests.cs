@@ -73,6 +73,18 @@ public class ConverterTests
 	}
 
 	[Fact]
+	public void KeepsStereoWavThatCannotBeSplit()
+	{
+		string input = Path.Combine(Directory.CreateTempSubdirectory().FullName, "voice.wav");
+		WriteWav(input, 2, new short[200]);
+		using (FileStream stream = File.OpenWrite(input))
+			stream.SetLength(36);
+		Run("-mcwav", input);
+
+		Assert.True(File.Exists(input));
+	}
+
+	[Fact]
 	public void ConvertsXwm()
 	{
 		string input = Path.Combine(Directory.CreateTempSubdirectory().FullName, "voice.xwm");
