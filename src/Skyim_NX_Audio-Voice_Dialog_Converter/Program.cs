@@ -56,7 +56,6 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
 
 					if (channels == 1)
 					{
-						Process p2 = new Process();
 						ProcessStartInfo startInfo2 = new ProcessStartInfo();
 						startInfo2.UseShellExecute = false;
 						startInfo2.CreateNoWindow = true;
@@ -156,7 +155,6 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
 						catch { }
 
 						//VGCLI CH1 WAV to DSP-ADPCM
-						Process p2 = new Process();
 						ProcessStartInfo startInfo2 = new ProcessStartInfo();
 						startInfo2.UseShellExecute = false;
 						startInfo2.CreateNoWindow = true;
@@ -167,7 +165,6 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
 						p.WaitForExit();
 
 						//VGCLI CH2 WAV to DSP-ADPCM
-						Process p3 = new Process();
 						ProcessStartInfo startInfo3 = new ProcessStartInfo();
 						startInfo3.UseShellExecute = false;
 						startInfo3.CreateNoWindow = true;
