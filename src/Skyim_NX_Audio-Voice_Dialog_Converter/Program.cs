@@ -276,7 +276,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
 						catch { }
 
 						int adpcmlength = File.ReadAllBytes(original.Remove(original.Length - 3) + "adpcm").Length;
-						int wavmcadpcmlength2 = File.ReadAllBytes(original.Remove(original.Length - 4) + "_2" + ".adpcm").Length;
+						int adpcmlength2 = File.ReadAllBytes(original.Remove(original.Length - 4) + "_2" + ".adpcm").Length;
 
 						using (var stream = new FileStream(@original.Remove(original.Length - 3) + "mcadpcm", FileMode.Create, FileAccess.Write))
 						{
@@ -297,7 +297,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
 						}
 						using (var stream = new FileStream(@original.Remove(original.Length - 3) + "mcadpcm", FileMode.Append))
 						{
-							stream.Write(BitConverter.GetBytes(wavmcadpcmlength2), 0, BitConverter.GetBytes(wavmcadpcmlength2).Length);
+							stream.Write(BitConverter.GetBytes(adpcmlength2), 0, BitConverter.GetBytes(adpcmlength2).Length);
 						}
 						using (var stream = new FileStream(@original.Remove(original.Length - 3) + "mcadpcm", FileMode.Append))
 						{
